@@ -1,0 +1,7 @@
+/// <summary>
+/// Enum added space for future expansions
+/// </summary>
+public enum MeasurementInstrumentType
+{
+    ECG
+}

@@ -1,0 +1,14 @@
+namespace VelsaRio.Model.Business
+{
+    /// <summary>
+    /// Enum added space for future expansions
+    /// </summary>
+    public enum ConnectionState
+    {
+        Arrived,
+        InProgress,
+        InTransfer,
+        Processed,
+        Hold
+    }
+}

@@ -1,0 +1,14 @@
+using System.Runtime.Serialization;
+
+namespace VelsaRio.Model.Transfer
+{
+    /// <summary>
+    /// Enum added space for future expansions
+    /// </summary>
+    [DataContract]
+    public enum MeasurementInstrumentTypeDto
+    {
+        [EnumMember]
+        ECG
+    }
+}

@@ -1,0 +1,9 @@
+using System.Runtime.Serialization;
+
+namespace VelsaRio.Model.Transfer
+{
+    [DataContract]
+    public class MedicalInformationDto
+    {
+    }
+}
