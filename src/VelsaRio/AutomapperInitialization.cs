@@ -1,8 +1,8 @@
 using AutoMapper;
 using VelsaRio.Model.Business;
-using VelsaRio.Model.Business.TextMessage;
+using static VelsaRio.Model.Business.TextMessage;
 using VelsaRio.Model.Transfer;
-using VelsaRio.Model.Transfer.TextMessageDto;
+using static VelsaRio.Model.Transfer.TextMessageDto;
 using System.Web;
 
 namespace VelsaRio
@@ -11,41 +11,44 @@ namespace VelsaRio
     {
         public static void initializeAutomapperMappings()
         {
-            Mapper.CreateMap<MessageOriginator, MessageOriginatorDto>();
-            Mapper.CreateMap<MessageOriginatorDto, MessageOriginator>();
+            Mapper.Initialize(cfg =>
+            {
+                cfg.CreateMap<MessageOriginator, MessageOriginatorDto>();
+                cfg.CreateMap<MessageOriginatorDto, MessageOriginator>();
 
-            Mapper.CreateMap<TextMessageDto, TextMessage>();
-            Mapper.CreateMap<TextMessage, TextMessageDto>();
+                cfg.CreateMap<TextMessageDto, TextMessage>();
+                cfg.CreateMap<TextMessage, TextMessageDto>();
 
-            Mapper.CreateMap<MeasurementInstrumentType, MeasurementInstrumentTypeDto>();
-            Mapper.CreateMap<MeasurementInstrumentTypeDto, MeasurementInstrumentType>();
-            Mapper.CreateMap<MeasurementInstrument, MeasurementInstrumentDto>();
-            Mapper.CreateMap<MeasurementInstrumentDto, MeasurementInstrument>();
-            Mapper.CreateMap<EmergencyType, EmergencyTypeDto>();
-            Mapper.CreateMap<EmergencyTypeDto, EmergencyType>();
-            Mapper.CreateMap<MobileDeviceInformation, MobileDeviceInformationDto>();
-            Mapper.CreateMap<MobileDeviceInformationDto, MobileDeviceInformation>()
-                .ForMember(d => d.Id, o => { o.Ignore(); })
-                .ForMember(d => d.ConnectionId, o => { o.Ignore(); })
-                .ForMember(d => d.ArrivalTime, o => { o.Ignore(); });
-            Mapper.CreateMap<LocationType, LocationTypeDto>();
-            Mapper.CreateMap<LocationInformation, LocationInformationDto>();
-            Mapper.CreateMap<LocationInformationDto, LocationInformation>()
-                .ForMember(d => d.Id, o => { o.Ignore(); })
-                .ForMember(d => d.ConnectionId, o => { o.Ignore(); });
-            Mapper.CreateMap<PersonalInformation, PersonalInformationDto>();
-            Mapper.CreateMap<PersonalInformationDto, PersonalInformation>()
-                .ForMember(d => d.Id, o => { o.Ignore(); })
-                .ForMember(d => d.ConnectionId, o => { o.Ignore(); });
-            Mapper.CreateMap<ConnectionPriority, ConnectionPriorityDto>();
-            Mapper.CreateMap<ConnectionPriorityDto, ConnectionPriority>();
-            Mapper.CreateMap<ConnectionState, ConnectionStateDto>();
-            Mapper.CreateMap<Connection, ConnectionDto>();
-            Mapper.CreateMap<CallCenterConnection, CallCenterConnectionDto>();
-            Mapper.CreateMap<ConnectionLatencyInformation, ConnectionLatencyInformationDto>();
-            Mapper.CreateMap<ConnectionLatencyInformationDto, ConnectionLatencyInformation>()
-                .ForMember(d => d.Id, o => { o.Ignore(); })
-                .ForMember(d => d.ConnectionId, o => { o.Ignore(); });
+                cfg.CreateMap<MeasurementInstrumentType, MeasurementInstrumentTypeDto>();
+                cfg.CreateMap<MeasurementInstrumentTypeDto, MeasurementInstrumentType>();
+                cfg.CreateMap<MeasurementInstrument, MeasurementInstrumentDto>();
+                cfg.CreateMap<MeasurementInstrumentDto, MeasurementInstrument>();
+                cfg.CreateMap<EmergencyType, EmergencyTypeDto>();
+                cfg.CreateMap<EmergencyTypeDto, EmergencyType>();
+                cfg.CreateMap<MobileDeviceInformation, MobileDeviceInformationDto>();
+                cfg.CreateMap<MobileDeviceInformationDto, MobileDeviceInformation>()
+                    .ForMember(d => d.Id, o => { o.Ignore(); })
+                    .ForMember(d => d.ConnectionId, o => { o.Ignore(); })
+                    .ForMember(d => d.ArrivalTime, o => { o.Ignore(); });
+                cfg.CreateMap<LocationType, LocationTypeDto>();
+                cfg.CreateMap<LocationInformation, LocationInformationDto>();
+                cfg.CreateMap<LocationInformationDto, LocationInformation>()
+                    .ForMember(d => d.Id, o => { o.Ignore(); })
+                    .ForMember(d => d.ConnectionId, o => { o.Ignore(); });
+                cfg.CreateMap<PersonalInformation, PersonalInformationDto>();
+                cfg.CreateMap<PersonalInformationDto, PersonalInformation>()
+                    .ForMember(d => d.Id, o => { o.Ignore(); })
+                    .ForMember(d => d.ConnectionId, o => { o.Ignore(); });
+                cfg.CreateMap<ConnectionPriority, ConnectionPriorityDto>();
+                cfg.CreateMap<ConnectionPriorityDto, ConnectionPriority>();
+                cfg.CreateMap<ConnectionState, ConnectionStateDto>();
+                cfg.CreateMap<Connection, ConnectionDto>();
+                cfg.CreateMap<CallCenterConnection, CallCenterConnectionDto>();
+                cfg.CreateMap<ConnectionLatencyInformation, ConnectionLatencyInformationDto>();
+                cfg.CreateMap<ConnectionLatencyInformationDto, ConnectionLatencyInformation>()
+                    .ForMember(d => d.Id, o => { o.Ignore(); })
+                    .ForMember(d => d.ConnectionId, o => { o.Ignore(); });
+            });
 
             Mapper.AssertConfigurationIsValid();
         }

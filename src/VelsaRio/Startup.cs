@@ -1,6 +1,5 @@
 using System.Web;
 using Microsoft.AspNet.SignalR;
-using Microsoft.Owin;
 using Owin;
 
 namespace VelsaRio

@@ -1,5 +1,4 @@
 using VelsaRio.Model.Business;
-using VelsaRio.Model.Repositories;
 using VelsaRio.Model.Transfer;
 using VelsaRio.Services;
 using VelsaRio.Services.Exceptions;
