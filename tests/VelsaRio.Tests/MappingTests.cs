@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using AutoMapper;
-using VelsaRio;
+using VelsaRio.Controllers;
 using VelsaRio.Model.Business;
 using VelsaRio.Model.Transfer;
 using Xunit;
@@ -12,7 +12,9 @@ namespace VelsaRio.Tests
         [Fact]
         public void ConfigurationIsValidAndMapsAConnectionToItsDto()
         {
-            AutomapperInitialization.initializeAutomapperMappings();
+            // The program initializes the mappings once, when it builds the connection controller.
+            Assert.NotNull(ConnectionController.Instance);
+            Mapper.AssertConfigurationIsValid();
             Connection connection = new Connection { ConnectionGuid = "g-1", ConnectionPriority = ConnectionPriority.Urgent };
             connection.LocationInformation.Add(new LocationInformation { Latitude = 46.05, Longitude = 14.5, LocationType = LocationType.UserSpecified });
             connection.TextMessages.Add(new TextMessage { Content = "help", Originator = TextMessage.MessageOriginator.MobileClient });
