@@ -25,6 +25,7 @@ public class Connection
     private ICollection<CallCenterConnection> attachedCallCenterConnections { get; set; }
     private ICollection<MeasurementInstrument> measurementInstruments { get; set; }
     private ICollection<TextMessage> textMessages { get; set; }
+    private ICollection<ConnectionLatencyInformation> connectionLatencyInformation { get; set; }
 
     #endregion
     #region Properties
@@ -181,5 +182,10 @@ public class Connection
     public virtual ICollection<TextMessage> TextMessages
     {
         get { return textMessages ?? (textMessages = new List<TextMessage>()); }
+    }
+
+    public virtual ICollection<ConnectionLatencyInformation> ConnectionLatencyInformation
+    {
+        get { return connectionLatencyInformation ?? (connectionLatencyInformation = new List<ConnectionLatencyInformation>()); }
     }
 }

@@ -126,6 +126,9 @@ namespace VelsaRio.Controllers
 
         public void ClientTransferOpenConnection(CallCenterConnectionDto user, List<CallCenterConnectionDto> targetCallCenterConnections)
         {
+            CallCenterConnection existingConnection = this.GetExistingCallConnection(user);
+            List<CallCenterConnection> targetConnections = targetCallCenterConnections.ConvertAll(this.GetExistingCallConnection);
+            connectionController.CallCenterClientTransferOpenConnections(existingConnection, targetConnections);
         }
 
         public void ClientSetConnectionPriority(CallCenterConnectionDto user, ConnectionDto connection)

@@ -263,8 +263,20 @@ namespace VelsaRio.Controllers
             this.PublishUpdateConnectonToAttachedCallCenterClients(connection);
         }
 
+        /// Called when a mobile client updates its medical information.
+        /// Active connection guid
+        /// Updated medical information dto; it has no fields yet, so nothing is stored
         public void MobileClientUpdatedMedicalInfo(string guid, MedicalInformationDto medicalInfo)
         {
+            Connection connection = this.GetExistingEmergencyConnection(guid);
+
+            // check active connection
+            if (connection.ConnectionState == ConnectionState.Processed)
+            {
+                throw new FaultException<TargetStateFault>(new TargetStateFault("Provided connection already processed"));
+            }
+
+            this.PublishUpdateConnectonToAttachedCallCenterClients(connection);
         }
 
 
@@ -273,6 +285,16 @@ namespace VelsaRio.Controllers
         /// Latency information dto
         public void MobileClientUpdatedConnectionLatencyInfo(string guid, ConnectionLatencyInformationDto latencyInfo)
         {
+            Connection connection = this.GetExistingEmergencyConnection(guid);
+
+            // check active connection
+            if (connection.ConnectionState == ConnectionState.Processed)
+            {
+                throw new FaultException<TargetStateFault>(new TargetStateFault("Provided connection already processed"));
+            }
+
+            connection.ConnectionLatencyInformation.Add(AutoMapper.Mapper.Map<ConnectionLatencyInformationDto, ConnectionLatencyInformation>(latencyInfo));
+            this.PublishUpdateConnectonToAttachedCallCenterClients(connection);
         }
 
 
@@ -340,6 +362,33 @@ namespace VelsaRio.Controllers
             {
                 throw new FaultException<TargetStateFault>(new TargetStateFault("Provided connection is processed or the requester is already an associated handler."));
             }
+        }
+
+        /// Called when a call center client transfers the open connections it handles to other call center clients.
+        /// Throws FaultException if the requester handles no open connection.
+        public void CallCenterClientTransferOpenConnections(CallCenterConnection callCenterConnection, List<CallCenterConnection> targetCallCenterConnections)
+        {
+            List<Connection> transferredConnections = this.activeConnections.Values
+                .Where(c => c.ConnectionState != ConnectionState.Processed && c.AttachedCallCenterConnections.Contains(callCenterConnection)).ToList();
+
+            if (transferredConnections.Count == 0)
+            {
+                throw new FaultException<TargetStateFault>(new TargetStateFault("The requester is not an associated handler of an open connection."));
+            }
+
+            foreach (Connection emergencyConnection in transferredConnections)
+            {
+                emergencyConnection.AttachedCallCenterConnections.Remove(callCenterConnection);
+                this.dataTransferController.UnsubscribeCallCenterClientForData(callCenterConnection, emergencyConnection);
+
+                foreach (CallCenterConnection target in targetCallCenterConnections.Where(t => !emergencyConnection.AttachedCallCenterConnections.Contains(t)))
+                {
+                    emergencyConnection.AttachedCallCenterConnections.Add(target);
+                    this.dataTransferController.SubscribeCallCenterClientForData(target, emergencyConnection);
+                }
+            }
+
+            this.callCenterController.PublishUpdatedActiveConnections(Mapper.Map<ICollection<Connection>, List<ConnectionDto>>(transferredConnections));
         }
 
         /// Called when a call center client changes connection priority
