@@ -189,7 +189,7 @@ namespace VelsaRio.Controllers
 			{
 				queue.Dispose();
 			}
-			// Routing is removed in both directions, even when no subscription or queue was found.
+			// Routing is removed in both directions.
 			udpServer.DisableRouting(callCenter.ConnectionGuid, mobileClientGuid);
 			udpServer.DisableRouting(mobileClientGuid, callCenter.ConnectionGuid);
 		}
@@ -197,9 +197,9 @@ namespace VelsaRio.Controllers
 		public void UnsubscribeCallCenterClientForAnyData(CallCenterConnection callCenter)
 		{
 			// Keys are copied first because the unsubscribe loop may remove entries from
-			// dataSubscribers.
+			// dataSubscribers; only the devices this operator is subscribed to are taken.
 			List<string> mobileClientsList = new List<string>(dataSubscribers.Keys.Count);
-			mobileClientsList.AddRange(dataSubscribers.Keys);
+			mobileClientsList.AddRange(dataSubscribers.Where(s => s.Value != null && s.Value.Contains(callCenter)).Select(s => s.Key));
 
 			foreach(var mobileClientGuidX in mobileClientsList)
 			{
