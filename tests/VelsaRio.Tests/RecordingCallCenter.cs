@@ -19,6 +19,7 @@ namespace VelsaRio.Tests
     {
         private readonly List<ConnectionDto> updates = new List<ConnectionDto>();
         private readonly List<byte[]> media = new List<byte[]>();
+        private readonly List<byte[]> measurements = new List<byte[]>();
 
         public CallCenterConnectionDto User { get; private set; }
 
@@ -43,6 +44,11 @@ namespace VelsaRio.Tests
         public List<byte[]> Media
         {
             get { lock (this.media) { return this.media.ToList(); } }
+        }
+
+        public List<byte[]> Measurements
+        {
+            get { lock (this.measurements) { return this.measurements.ToList(); } }
         }
 
         public IAsyncResult BeginActiveConnectionsUpdated(List<ConnectionDto> updatedConnections, AsyncCallback callback, object asyncState)
@@ -75,6 +81,11 @@ namespace VelsaRio.Tests
 
         public IAsyncResult BeginMeasurementDataReceived(string sourceGuid, MeasurementInstrumentDto instrument, byte[] measurementData, AsyncCallback callback, object asyncState)
         {
+            lock (this.measurements)
+            {
+                this.measurements.Add(measurementData);
+            }
+
             return Completed(callback);
         }
 

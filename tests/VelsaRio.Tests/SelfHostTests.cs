@@ -28,7 +28,9 @@ namespace VelsaRio.Tests
                 RecordingCallCenter callback = new RecordingCallCenter();
                 DuplexChannelFactory<IWcfCallCenterService> factory = new DuplexChannelFactory<IWcfCallCenterService>(
                     new InstanceContext(callback), callCenterEndpoint.Binding, callCenterEndpoint.Address);
-                CallCenterConnectionDto user = factory.CreateChannel().Connect(new UserCredentialsDto { UserName = "operator" });
+                IWcfCallCenterService callCenter = factory.CreateChannel();
+                Assert.Equal(3, callCenter.Ping(3));
+                CallCenterConnectionDto user = callCenter.Connect(new UserCredentialsDto { UserName = "operator" });
                 Assert.Equal("operator", user.UserName);
                 Assert.NotEqual(Guid.Empty, Guid.Parse(user.ConnectionGuid));
 
