@@ -34,10 +34,9 @@ namespace VelsaRio.Tests
         public void DisconnectAndReconnectFlipClientDisconnectedAsCallCentresSeeIt()
         {
             RecordingCallCenter callCenter = RecordingCallCenter.Connect("operator");
-            InProcessHubConnection mobile = new InProcessHubConnection();
-            mobile.Start();
-            string guid = (string)mobile.Invoke("SignalRMobileHub", "Connect");
-            mobile.State["Guid"] = guid;
+            ConnectedDevice device = ConnectedDevice.Connect();
+            InProcessHubConnection mobile = device.Hub;
+            string guid = device.Guid;
 
             mobile.Invoke("SignalRMobileHub", "Disconnect", guid);
             Assert.True(callCenter.LastUpdateOf(guid).clientDisconnected);
