@@ -21,7 +21,7 @@ public class CallCenterConnection
     [Key]
     // Id field is unique, the database sets it automatically for every new entity.
     [DatabaseGenerated(DatabaseGeneratedOption.Identity)]
-    public string Id { get; set; }
+    public int Id { get; set; }
 
     /// <summary>
     /// Connection identifier assigned by the server on registration.
@@ -56,6 +56,15 @@ public class CallCenterConnection
     /// Attached call center controller for controller communication
     /// </summary>
     private CallCenterController attachedController;
+
+    /// <summary>
+    /// Parameterless ctor to use with Entity Framework, because it does not support passing arguments in ctor.
+    /// A loaded entity has no callback channel, so it is inactive.
+    /// </summary>
+    public CallCenterConnection()
+    {
+        IsInactive = true;
+    }
 
     /// <summary>
     /// Creates a new connection object and attaches the required controller to it

@@ -210,5 +210,23 @@ namespace VelsaRio.Tests
             Assert.True(segment.IsInitializedContainer);
             Assert.Equal(new byte[] { 2 }, segment.MediaData);
         }
+
+        [Fact]
+        public void EndingOneSubscriptionKeepsTheMediaQueuesOfTheOthers()
+        {
+            ConnectedDevice second = ConnectedDevice.Connect();
+            this.service.OpenConnectionForProcessing(this.handler.User, second.Dto);
+            this.service.MarkProcessedCloseConnection(this.handler.User, second.Dto);
+
+            Assert.True(this.service.UploadMediaSegment(this.handler.User, new MediaInformationDto(), new byte[] { 1 }));
+            Assert.Equal(new byte[] { 1 }, this.mobileService.GetMediaSegment(this.device.Guid).MediaData);
+
+            RecordingCallCenter later = RecordingCallCenter.Connect("later");
+            this.service.OpenConnectionForProcessing(later.User, this.device.Dto);
+            this.service.Disconnect(this.handler.User);
+
+            Assert.True(this.service.UploadMediaSegment(later.User, new MediaInformationDto(), new byte[] { 2 }));
+            Assert.Equal(new byte[] { 2 }, this.mobileService.GetMediaSegment(this.device.Guid).MediaData);
+        }
     }
 }

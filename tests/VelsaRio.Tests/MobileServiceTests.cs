@@ -122,6 +122,19 @@ namespace VelsaRio.Tests
         }
 
         [Fact]
+        public void AHandlerWhoseChannelFailsIsDroppedAndTheOthersStillGetTheMedia()
+        {
+            RecordingCallCenter failing = RecordingCallCenter.Connect("failing");
+            new WcfCallCenterService().OpenConnectionForProcessing(failing.User, this.device.Dto);
+            failing.Fails = true;
+
+            this.service.UploadMediaSegment(this.device.Guid, new MediaInformationDto(), new byte[] { 4 });
+
+            Assert.Equal(new byte[] { 4 }, Assert.Single(this.handler.Media));
+            Assert.Equal(this.handler.User.ConnectionGuid, Assert.Single(this.Seen.AttachedCallCenterConnections).ConnectionGuid);
+        }
+
+        [Fact]
         public void LatencyInfoIsKeptOnItsConnection()
         {
             this.service.UpdateConnectionLatencyInfo(this.device.Guid, new ConnectionLatencyInformationDto { roundtripTimeMs = new long[] { 12, 15 }, numberOfTests = 2 });

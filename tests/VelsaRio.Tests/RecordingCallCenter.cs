@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.ServiceModel;
 using System.Threading.Tasks;
 using VelsaRio.Controllers;
 using VelsaRio.Model.Transfer;
@@ -41,6 +42,11 @@ namespace VelsaRio.Tests
             }
         }
 
+        /// <summary>
+        /// When set, media pushed to this call centre fails as on a faulted channel.
+        /// </summary>
+        public bool Fails { get; set; }
+
         public List<byte[]> Media
         {
             get { lock (this.media) { return this.media.ToList(); } }
@@ -67,6 +73,11 @@ namespace VelsaRio.Tests
 
         public IAsyncResult BeginAudioVideoReceived(string sourceGuid, MediaInformationDto mediaInfo, byte[] mediaData, AsyncCallback callback, object asyncState)
         {
+            if (this.Fails)
+            {
+                throw new CommunicationObjectFaultedException();
+            }
+
             lock (this.media)
             {
                 this.media.Add(mediaData);

@@ -82,6 +82,36 @@ namespace VelsaRio.Tests
         }
 
         [Fact]
+        public void AControlPacketActsOnlyFromTheEndpointThatPingedWithItsSourceGuid()
+        {
+            this.Ping(this.operatorPeer, "operator", 1);
+            this.Ping(this.devicePeer, "device", 1);
+            this.relay.EnableRouting("device", "operator");
+
+            this.Send(this.operatorPeer, Control(1, "device", "operator"));
+            this.Ping(this.operatorPeer, "operator", 2);
+            byte[] media = Media(1, "device", 5);
+            this.Send(this.devicePeer, media);
+
+            Assert.Equal(media, this.operatorPeer.Receive(ref this.anyEndpoint));
+        }
+
+        [Fact]
+        public void EnablingWhileThePortIsTakenFailsAndWorksOnceItIsFree()
+        {
+            this.relay.Disable();
+            using (Socket holder = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp) { ExclusiveAddressUse = true })
+            {
+                holder.Bind(new IPEndPoint(IPAddress.Any, this.relayEndpoint.Port));
+                Assert.Throws<SocketException>(() => this.relay.Enable());
+            }
+
+            this.relay.Enable();
+
+            Assert.Equal("device", this.Ping(this.devicePeer, "device", 1).SourceGuid);
+        }
+
+        [Fact]
         public void MalformedDatagramsAreIgnoredAndTheRelayKeepsServing()
         {
             this.Send(this.devicePeer, new byte[] { 3, 1 });

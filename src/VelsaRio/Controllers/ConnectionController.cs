@@ -416,6 +416,7 @@ namespace VelsaRio.Controllers
                 emergencyConnection.ConnectionState = ConnectionState.Hold;
             }
 
+            this.dataTransferController.UnsubscribeCallCenterClientForData(callCenterConnection, emergencyConnection);
             this.callCenterController.PublishUpdatedActiveConnections(Mapper.Map<ICollection<Connection>, List<ConnectionDto>>(new List<Connection> { emergencyConnection }));
         }
 

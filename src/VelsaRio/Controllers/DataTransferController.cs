@@ -105,13 +105,13 @@ namespace VelsaRio.Controllers
 			string callCenterGuid = callCenter.ConnectionGuid;
 
 			List<CallCenterConnection> subList;
-			// List<T> is not thread-safe; the dictionary guards only the key lookup, not
-			// concurrent Add or Remove on the list.
+			// List<T> is not thread-safe, so every Add or Remove on a subscriber list, and every
+			// copy of it, locks the list.
 			if(dataSubscribers.TryGetValue(mobileGuid, out subList))
 			{
 				if(subList != null)
 				{
-					subList.Add(callCenter);
+					lock(subList) { subList.Add(callCenter); }
 				}
 			}
 			else
@@ -119,9 +119,12 @@ namespace VelsaRio.Controllers
 				subList = new List<CallCenterConnection>(1);
 				subList.Add(callCenter);
 
-				// The update delegate replaces any list added concurrently since TryGetValue, so
-				// the new list wins.
-				dataSubscribers.AddOrUpdate(mobileGuid, subList, (string k, List<CallCenterConnection> oldV) => subList);
+				// A list added concurrently since TryGetValue is kept, and the operator is added to it.
+				List<CallCenterConnection> addedList = dataSubscribers.GetOrAdd(mobileGuid, subList);
+				if(addedList != subList)
+				{
+					lock(addedList) { addedList.Add(callCenter); }
+				}
 			}
 
 			BlockingCollection<Model.Transfer.AudioVideoContainerDto> mediaQueue;
@@ -165,28 +168,31 @@ namespace VelsaRio.Controllers
 			List<CallCenterConnection> subList;
 			if(dataSubscribers.TryGetValue(mobileClientGuid, out subList) && subList != null)
 			{
-				subList.Remove(callCenter);
-
-				if(subList.Count == 0)
+				lock(subList)
 				{
-					dataSubscribers.TryRemove(mobileClientGuid, out subList);
+					subList.Remove(callCenter);
+
+					if(subList.Count == 0)
+					{
+						dataSubscribers.TryRemove(mobileClientGuid, out subList);
+					}
 				}
 			}
 
 			BlockingCollection<Model.Transfer.AudioVideoContainerDto> queue;
-			if(callCenterOutgoingQueueMapping.TryGetValue(callCenter.ConnectionGuid, out queue) && queue != null)
+			BlockingCollection<Model.Transfer.AudioVideoContainerDto> deviceQueue;
+			callCenterOutgoingQueueMapping.TryGetValue(callCenter.ConnectionGuid, out queue);
+			// The device keeps its mapping when it reads the queue of another operator, subscribed later.
+			if(mobileClientIncomingQueueMapping.TryGetValue(mobileClientGuid, out deviceQueue) && deviceQueue != null && deviceQueue == queue)
 			{
-				callCenterOutgoingQueueMapping.TryRemove(callCenter.ConnectionGuid, out queue);
-			}
-			if(mobileClientIncomingQueueMapping.TryGetValue(mobileClientGuid, out queue) && queue != null)
-			{
-				mobileClientIncomingQueueMapping.TryRemove(mobileClientGuid, out queue);
+				mobileClientIncomingQueueMapping.TryRemove(mobileClientGuid, out deviceQueue);
 			}
 
-			// Only the queue last fetched from the device mapping is disposed; when the device had
-			// no mapping, queue is null here and nothing is disposed.
-			if(queue != null)
+			// The operator's queue is shared with every device it is subscribed to, so it is
+			// unmapped and disposed only when no device reads it any more.
+			if(queue != null && !mobileClientIncomingQueueMapping.Values.Contains(queue))
 			{
+				callCenterOutgoingQueueMapping.TryRemove(callCenter.ConnectionGuid, out queue);
 				queue.Dispose();
 			}
 			// Routing is removed in both directions.
@@ -215,7 +221,11 @@ namespace VelsaRio.Controllers
 			List<CallCenterConnection> subList;
 			if(dataSubscribers.TryGetValue(mobileGuid, out subList))
 			{
-				foreach(var ccConn in subList)
+				// A copy is walked: other threads subscribe and unsubscribe meanwhile, and a push that
+				// fails unsubscribes its operator from this list.
+				CallCenterConnection[] subscribers;
+				lock(subList) { subscribers = subList.ToArray(); }
+				foreach(var ccConn in subscribers)
 				{
 					ccConn.PushAudioVideo(mobileGuid, mediaInformation, mediaPayload);
 				}
@@ -285,7 +295,11 @@ namespace VelsaRio.Controllers
 			List<CallCenterConnection> subList;
 			if(dataSubscribers.TryGetValue(mobileGuid, out subList))
 			{
-				foreach(var ccConn in subList)
+				// A copy is walked: other threads subscribe and unsubscribe meanwhile, and a push that
+				// fails unsubscribes its operator from this list.
+				CallCenterConnection[] subscribers;
+				lock(subList) { subscribers = subList.ToArray(); }
+				foreach(var ccConn in subscribers)
 				{
 					ccConn.PushMeasurementData(mobileGuid, measurementInstrument, measurementPayload);
 				}

@@ -157,9 +157,9 @@ namespace VelsaRio.Services
         /// </summary>
         public byte[] SendTestPacket(string guid, byte[] testPacket)
         {
-            if (guid == null)
+            if (guid == null || testPacket == null)
             {
-                FaultException<ParameterFault> fe = new FaultException<ParameterFault>(new ParameterFault("GUID cannot be null."));
+                FaultException<ParameterFault> fe = new FaultException<ParameterFault>(new ParameterFault("GUID or test packet cannot be null."));
                 throw fe;
             }
 

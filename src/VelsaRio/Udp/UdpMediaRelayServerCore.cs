@@ -62,6 +62,9 @@ namespace VelsaRio.Udp
                 serveThread.Interrupt();
             }
 
+            // bound first: while the port cannot be bound this throws, and the server stays disabled with its check timer
+            this.serverClient = new UdpClient(this.localIpendpoint);
+
             if (this.serverCheckTimer != null)
             {
                 this.serverCheckTimer.Dispose();
@@ -69,7 +72,6 @@ namespace VelsaRio.Udp
             
 
             this.enabled = true;
-            this.serverClient = new UdpClient(this.localIpendpoint);
             
             this.serveThread = new Thread(DatagramHandlerLoop);
             this.serverCheckTimer = new Timer(CheckServerStateEventHandler, null, this.serverCheckInterval, this.serverCheckInterval);
@@ -271,8 +273,12 @@ namespace VelsaRio.Udp
 
                
 
+                // only the endpoint that last pinged with the source guid may route that guid's media
+                IPEndPoint sourceEndpoint;
                 if (!string.IsNullOrEmpty(controlPacket.SourceGuid) && !string.IsNullOrEmpty(controlPacket.TargetGuid)
-                    && controlPacket.TargetGuid != controlPacket.SourceGuid)
+                    && controlPacket.TargetGuid != controlPacket.SourceGuid
+                    && this.addressTranslationDictionary.TryGetValue(controlPacket.SourceGuid, out sourceEndpoint)
+                    && this.lastRemoteIpendpoint.Equals(sourceEndpoint))
                 {
                     this.SetRouting(controlPacket.SourceGuid, controlPacket.TargetGuid, controlPacket.Command);
                 }
