@@ -11,7 +11,7 @@ namespace VelsaRio.Controllers
 	public class DataTransferController
 	{
 		private const int dataTransferQueueLength = 20;
-		private const int defaultUpdPort = 15103;
+		private const int defaultUdpPort = 15103;
 
 		private static readonly Lazy<DataTransferController> instance = new Lazy<DataTransferController>(
 				() => new DataTransferController()
@@ -25,8 +25,7 @@ namespace VelsaRio.Controllers
 			get
 			{
 				// Resolved lazily on first use rather than in the constructor.
-				CallCenterController instance = callCenterControllerAttribute ?? (callCenterControllerAttribute = CallCenterController.Instance);
-				return instance;
+				return callCenterControllerAttribute ?? (callCenterControllerAttribute = CallCenterController.Instance);
 			}
 		}
 
@@ -48,29 +47,28 @@ namespace VelsaRio.Controllers
 
 		private DataTransferController()
 		{
-			GetUpdPortFromConfiguration();
+			GetUdpPortFromConfiguration();
 			this.udpServer = new UdpMediaRelayServerCore(this.udpPort);
 
 			this.udpServer.Enable();
 		}
 
-		private void GetUpdPortFromConfiguration()
+		private void GetUdpPortFromConfiguration()
 		{
 			// The default (15103) is used when the setting is missing, empty or not a valid
 			// integer.
-			this.udpPort = defaultUpdPort;
+			this.udpPort = defaultUdpPort;
 
 			string confValue = ConfigurationManager.AppSettings["udpLocalPort"];
 			if(!string.IsNullOrEmpty(confValue))
 			{
 				try
 				{
-					int confValueAsNumber = int.Parse(confValue);
-					udpPort = confValueAsNumber;
+					udpPort = int.Parse(confValue);
 				}
 				catch(Exception)
 				{
-					udpPort = defaultUpdPort;
+					udpPort = defaultUdpPort;
 				}
 			}
 		}
@@ -136,7 +134,7 @@ namespace VelsaRio.Controllers
 				if (mediaQueue != null)
 				{
 					mobileClientIncomingQueueMapping.AddOrUpdate(
-						mobileGuid, mediaQueue, (string k, BlockingCollection<Model.Transfer.AudioVideoContainerDto> oldV) => mediaQueue);
+						mobileGuid, mediaQueue, (k, oldV) => mediaQueue);
 				}
 			}
 			else
@@ -147,9 +145,9 @@ namespace VelsaRio.Controllers
 				mediaQueue = new BlockingCollection<Model.Transfer.AudioVideoContainerDto>(dataTransferQueueLength);
 
 				callCenterOutgoingQueueMapping.AddOrUpdate(
-					callCenterGuid, mediaQueue, (string k, BlockingCollection<Model.Transfer.AudioVideoContainerDto> oldV) => mediaQueue);
+					callCenterGuid, mediaQueue, (k, oldV) => mediaQueue);
 				mobileClientIncomingQueueMapping.AddOrUpdate(
-					mobileGuid, mediaQueue, (string k, BlockingCollection<Model.Transfer.AudioVideoContainerDto> oldV) => mediaQueue);
+					mobileGuid, mediaQueue, (k, oldV) => mediaQueue);
 			}
 
 			// Routing is enabled in both directions so UDP media flows operator to device and
@@ -207,9 +205,9 @@ namespace VelsaRio.Controllers
 			List<string> mobileClientsList = new List<string>(dataSubscribers.Keys.Count);
 			mobileClientsList.AddRange(dataSubscribers.Where(s => s.Value != null && s.Value.Contains(callCenter)).Select(s => s.Key));
 
-			foreach(var mobileClientGuidX in mobileClientsList)
+			foreach(var mobileClientGuid in mobileClientsList)
 			{
-				UnsubscribeCallCenterClientForData(callCenter, mobileClientGuidX);
+				UnsubscribeCallCenterClientForData(callCenter, mobileClientGuid);
 			}
 		}
 
