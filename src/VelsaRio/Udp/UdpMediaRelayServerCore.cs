@@ -32,7 +32,6 @@ namespace VelsaRio.Udp
 
 
 
-        public delegate void StatusMessage(string msg);
         public StatusMessage StatusMessageEvent;
 
 
