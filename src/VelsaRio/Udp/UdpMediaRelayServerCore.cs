@@ -243,11 +243,11 @@ namespace VelsaRio.Udp
                         this.HandleMediaPacket(data);
                         break;
                     // ControlPacket
-                    case 2:
+                    case ControlPacket.Type:
                         this.HandleControlPacket(data);
                         break;
                     // PingPacket
-                    case 3:
+                    case PingPacket.Type:
                         this.HandlePingPacket(data);
                         break;
                     default:
