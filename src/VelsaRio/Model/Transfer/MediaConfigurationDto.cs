@@ -92,8 +92,8 @@ namespace VelsaRio.Model.Transfer
         /// </summary>
         public void PerformConstraintCheck()
         {
-            if (this.PictureFps < 0)
-                this.PictureFps = 0;
+            if (this.PictureFps < PictureFpsMin)
+                this.PictureFps = PictureFpsMin;
 
             this.AudioCompressionQuality = IntoRange(this.AudioCompressionQualityMin, this.AudioCompressionQualityMax,
                 this.AudioCompressionQuality);
